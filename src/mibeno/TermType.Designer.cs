@@ -1,0 +1,4 @@
+namespace mibeno
+{
+    public enum TermType { PRIVACY, USAGETERMS, PAYMENTTERMS }
+}
