@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using SHDocVw;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.ConstrainedExecution;
-using mshtml;
 
 namespace ExtendedWebBrowser2
 {

@@ -64,6 +64,7 @@ namespace ObteZo
     public string lastXMLreceived;
 
     public string webServiceUrl;
+    public string webServiceImageUrl = WEB_SERVICE_IMAGE_URL;
 
     public bool AllowLocalXMLOverwrite;
     public bool uploadFinished;
@@ -1480,7 +1481,7 @@ namespace ObteZo
       }
 	  finally
 	  {
- 		  if (objRequest != null && writer != null)  objRequest.GetRequestStream().Close();
+ 		  if (objRequest != null && writer != null)  writer.Close();
 		  if (objResponse != null && reader != null)  objResponse.GetResponseStream().Close();
       }
 
@@ -1686,7 +1687,7 @@ namespace ObteZo
     public void upload()
    {
       FileInfo fileInf = new FileInfo(uploadFilename);
-      string ftpUrl = WEB_SERVICE_IMAGE_URL + "/" + uploadUniqueFilename + "_" + fileInf.Name;
+      string ftpUrl = webServiceImageUrl + "/" + uploadUniqueFilename + "_" + fileInf.Name;
       FtpWebRequest ftpRequest = null;
       FileStream fileStream = null;
       

@@ -108,7 +108,7 @@ namespace ObteZo
 			if (retval >= 0x80)
 			{
                 byte[] bytes = new byte[2];
-				if (System.Text.Encoding.Default.GetBytes(new char[1] {c}, 0, 1, bytes, 0) == 1)
+				if (System.Text.Encoding.GetEncoding(1252).GetBytes(new char[1] {c}, 0, 1, bytes, 0) == 1)
 				{
 					retval = bytes[0];
 				}

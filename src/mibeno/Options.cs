@@ -77,7 +77,7 @@ namespace mibeno
             {
                 // In debug runs, the working directory replaces the stored install path for the
                 // blocked-folders file.
-                appPath = Environment.CurrentDirectory + "\\";
+                appPath = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
             }
             // Milliseconds become whole seconds, so a stored 8500 loads as 8 s.
             Options.setTransitionTime(transitionTime / 1000);
@@ -92,7 +92,8 @@ namespace mibeno
                     reader.Close();
                 }
             }
-            catch (System.IO.FileNotFoundException)
+            // No file, or no folder yet (before the first install): the default blocks apply.
+            catch (System.IO.IOException)
             {
                 blockedFolders.Add(new BlockableFolder(Resources.NetworkedDrives));
                 blockedFolders.Add(new BlockableFolder(Resources.StorageDrives));
@@ -123,8 +124,12 @@ namespace mibeno
             {
             }
 
-            PictureList.Restart();
-            Mibeno.mainForm.pictureListChanged();
+            // The settings dialog run on its own (/c) has no slideshow to refresh.
+            if (Mibeno.mainForm != null)
+            {
+                PictureList.Restart();
+                Mibeno.mainForm.pictureListChanged();
+            }
             Cursor.Current = temp;
         }
 

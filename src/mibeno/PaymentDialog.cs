@@ -50,7 +50,7 @@ namespace mibeno
             string purchaseEmail;
             // The benefactor is always the user's own address. Only the beneficiary switches to
             // parent.giftEmail for a gift.
-            if (purchaseType == PurchaseType.NORMAL) {
+            if (purchaseType == PurchaseType.PERSONALCOPY) {
                 purchaseReceipKey = "receipt_key";
                 purchaseEmail = Options.getEmailAddress();
             }

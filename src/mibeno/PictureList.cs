@@ -284,12 +284,12 @@ namespace mibeno
             noImageSlide = 1;
           if ( noImageSlide == 1 )
           {
-            photo = new Photo( Options.appPath + "\\images\\slide1.gif" );
+            photo = new Photo( Path.Combine( Options.appPath, "images", "slide1.gif" ) );
             noImageSlide = 2;
           }
           else if ( noImageSlide == 2 )
           {
-            photo = new Photo( Options.appPath + "\\images\\slide2.gif" );
+            photo = new Photo( Path.Combine( Options.appPath, "images", "slide2.gif" ) );
             noImageSlide = 1;
           }
           return photo;
@@ -464,19 +464,27 @@ namespace mibeno
     private static bool isForbiddenFolder( string folderName )
     {
       if (
-          folderName.StartsWith( Environment.GetFolderPath( Environment.SpecialFolder.ProgramFiles ) ) ||
-          folderName.StartsWith( Environment.GetFolderPath( Environment.SpecialFolder.System ) )
+          isInFolder( folderName, Environment.GetFolderPath( Environment.SpecialFolder.ProgramFiles ) ) ||
+          isInFolder( folderName, Environment.GetFolderPath( Environment.SpecialFolder.System ) )
         )
         return true;
-      if ( folderName.StartsWith( Environment.GetEnvironmentVariable( "SystemRoot" ) ) )
+      if ( isInFolder( folderName, Environment.GetEnvironmentVariable( "SystemRoot" ) ) )
         return true;
-      if ( folderName.StartsWith( Environment.GetFolderPath( Environment.SpecialFolder.InternetCache ) ) )
+      if ( isInFolder( folderName, Environment.GetFolderPath( Environment.SpecialFolder.InternetCache ) ) )
         return true;
-      if ( folderName.StartsWith( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ) ) )
+      if ( isInFolder( folderName, Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ) ) )
         return true;
       if ( Options.isBlockedPath( folderName ) )
         return true;
       return false;
+    }
+
+    /// <summary>
+    /// A special folder that the host does not have (null or empty) holds nothing.
+    /// </summary>
+    private static bool isInFolder( string folderName, string folder )
+    {
+      return ! String.IsNullOrEmpty( folder ) && folderName.StartsWith( folder );
     }
   }
 }

@@ -45,13 +45,13 @@ namespace mibeno
 
         public string getFolder()
         {
-            int slash = path.LastIndexOf("\\") + 1;
+            int slash = path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
             return path.Substring(0, slash);
         }
 
         public string getFilename()
         {
-            int start = path.LastIndexOf("\\") + 1;
+            int start = path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
             // Expects a dot after the last backslash; with no dot, end is -1 and Substring throws.
             int end = path.LastIndexOf(".");
             return path.Substring(start, end - start);
@@ -108,7 +108,7 @@ namespace mibeno
 
             // Alternates between temp1 and temp2, so the file returned last time is not the one
             // being written.
-            string newPath = Options.appPath + "\\temp" + lastTempIndex + getExt();
+            string newPath = Options.appPath + Path.DirectorySeparatorChar + "temp" + lastTempIndex + getExt();
             
             //try 5 times to save the file            
             bool saved = false;
