@@ -21,6 +21,13 @@ namespace Mono.WebKit
             browser.NavigateTo(url);
         }
 
+        // WebBrowser.Refresh ends here. Mono's Control calls Refresh when it hides a control whose
+        // parent is not created yet, as MainForm's InitializeComponent does.
+        public void Reload(ReloadOption option)
+        {
+            browser.Reload();
+        }
+
         // Not used by the program.
         public bool CanGoBack
         {
@@ -53,11 +60,6 @@ namespace Mono.WebKit
         }
 
         public void Reload()
-        {
-            throw new NotSupportedException();
-        }
-
-        public void Reload(ReloadOption option)
         {
             throw new NotSupportedException();
         }

@@ -81,6 +81,15 @@ namespace Mono.WebKit
         }
 
         /// <summary>
+        /// Keeps the page as it is and reports it finished at once, so that WebBrowser.Document,
+        /// which Refresh has cleared, is there again before any later call.
+        /// </summary>
+        internal void Reload()
+        {
+            OnLoadFinished(document.Url);
+        }
+
+        /// <summary>
         /// Raises LoadFinished once the host's message loop runs again, as a browser reports a
         /// finished page after the call that started it.
         /// </summary>

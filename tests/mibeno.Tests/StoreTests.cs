@@ -8,21 +8,10 @@ namespace mibeno.Tests
     /// <summary>The encrypted local store: install, counters, points and trial expiry.</summary>
     public class StoreTests
     {
-        static AppManager NewStore()
-        {
-            string windir = Path.Combine(Path.GetTempPath(), "store" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(windir);
-            Environment.SetEnvironmentVariable("windir", windir);
-            AppManager store = new AppManager(Resources.appmanagerVersion);
-            store.webServiceUrl = "http://127.0.0.1:1/offline";
-            Assert.StartsWith("Created", store.initialliseInstallation());
-            return store;
-        }
-
         [Fact]
         public void InstalledStoreIsEncryptedAndReadsBack()
         {
-            AppManager store = NewStore();
+            AppManager store = Stores.New("http://127.0.0.1:1/offline");
             Assert.DoesNotContain("datastore", File.ReadAllText(store._xmlURI));
             Assert.Equal("Trial", store.readLocalXML(store._xmlURI, "licence_type"));
             Assert.Equal("100", store.readLocalXML(store._xmlURI, "points_buy"));
@@ -32,7 +21,7 @@ namespace mibeno.Tests
         [Fact]
         public void CountersAddPointsUntilTheTrialExpires()
         {
-            AppManager store = NewStore();
+            AppManager store = Stores.New("http://127.0.0.1:1/offline");
             Assert.Equal("1", store.updateUsageCounter("Rotations", 1));
             Assert.Equal("2", store.updateUsageCounter("Renames", 2));
             Assert.Equal("1", store.updateUsageCounter("Recommend", 1));
@@ -48,7 +37,7 @@ namespace mibeno.Tests
         [Fact]
         public void CreateNodeAddsUpdatesAndClears()
         {
-            AppManager store = NewStore();
+            AppManager store = Stores.New("http://127.0.0.1:1/offline");
             Assert.StartsWith("ERROR", store.readLocalXML(store._xmlURI, "giftemail"));
             Assert.Equal("OK: node giftemail created", store.createXMLnode(store._xmlURI, "giftemail", "a@example.com"));
             Assert.Equal("OK: node giftemail updated", store.createXMLnode(store._xmlURI, "giftemail", "b@example.com"));
