@@ -1383,8 +1383,8 @@ namespace mibeno
 	    	// While this flag is set, arrow keys stop changing photos, the rename dialog does not
 	    	// highlight the file name, and the idle limit becomes 30 s.
 	    	nameBoxedFocused = true;
-	    	renameControl.Focus();
-	    	browser.Document.InvokeScript("focusNameBox", null);
+	    	// The page's focusNameBox shows the box and gives it the focus.
+	    	browser.Document.InvokeScript("focusNameBox");
 	    	
 	    	
 	    }

@@ -25,13 +25,17 @@ namespace Mono.WebKit
 
         /// <summary>
         /// The attribute's value, or "" when it is missing. The value of a select is that of its
-        /// selected option.
+        /// selected option, the value of a textarea its text.
         /// </summary>
         public string GetAttribute(string name)
         {
             if (node.Name == "select" && string.Equals(name, "value", StringComparison.OrdinalIgnoreCase))
             {
                 return SelectedValue();
+            }
+            if (node.Name == "textarea" && string.Equals(name, "value", StringComparison.OrdinalIgnoreCase))
+            {
+                return InnerText;
             }
             return AttributeValue(node, name) ?? "";
         }

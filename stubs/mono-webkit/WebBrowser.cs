@@ -97,7 +97,19 @@ namespace Mono.WebKit
         {
             if (host != null && host.IsHandleCreated && !host.IsDisposed)
             {
-                host.BeginInvoke(new MethodInvoker(delegate { OnLoadFinished(url); }));
+                host.BeginInvoke(new MethodInvoker(delegate
+                {
+                    // BeginInvoke would keep an exception to itself: one thrown by a
+                    // DocumentCompleted handler goes where any event handler's goes.
+                    try
+                    {
+                        OnLoadFinished(url);
+                    }
+                    catch (System.Exception e)
+                    {
+                        Application.OnThreadException(e);
+                    }
+                }));
             }
             else
             {

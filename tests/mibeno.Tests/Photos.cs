@@ -38,6 +38,28 @@ namespace mibeno.Tests
             }
         }
 
+        /// <summary>
+        /// Blocks every folder and file of the machine beside the way down to the home folder, so that the
+        /// scan of the drives finds only the test's photos.
+        /// </summary>
+        public static void KeepScanAtHome()
+        {
+            string folder = Path.GetFullPath(Home);
+            while (Path.GetDirectoryName(folder) != null)
+            {
+                string parent = Path.GetDirectoryName(folder);
+                foreach (string sibling in Directory.GetFileSystemEntries(parent))
+                {
+                    if (sibling != folder)
+                    {
+                        string end = Directory.Exists(sibling) ? Path.DirectorySeparatorChar.ToString() : "";
+                        Options.getBlockedFolders().Add(new BlockableFolder(sibling + end));
+                    }
+                }
+                folder = parent;
+            }
+        }
+
         /// <summary>Lets the scan run again after an earlier test's main window ended it.</summary>
         public static void Revive()
         {
