@@ -18,7 +18,7 @@ namespace mibeno.Tests
             {
                 Process install = Desktop.Start(windir, "/install");
                 Desktop.Keys("Promotional Code", "Escape");
-                Desktop.Keys("", "Return");
+                Desktop.Keys(Resources.messageBoxTitle, "Return");
                 Desktop.Click("Welcome to Mibeno", 20, 126);
                 Desktop.Keys("Welcome to Mibeno", "Return");
                 Assert.True(install.WaitForExit(20000));
