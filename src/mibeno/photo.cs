@@ -282,7 +282,9 @@ namespace mibeno
                 System.Drawing.Bitmap oldImage = new Bitmap(path);
                 System.Drawing.Imaging.ImageFormat fmt = oldImage.RawFormat;
 
-                if (fmt.Guid == System.Drawing.Imaging.ImageFormat.Jpeg.Guid)
+                // Mono's GDI+ (libgdiplus) ignores the JPEG Transformation parameter and saves the
+                // image unturned, so under Mono a JPEG is turned like any other format below.
+                if (fmt.Guid == System.Drawing.Imaging.ImageFormat.Jpeg.Guid && Type.GetType("Mono.Runtime") == null)
                 {                    
                     ImageCodecInfo jgpEncoder = GetEncoderInfo("image/jpeg");
                     System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Transformation;

@@ -60,11 +60,15 @@ namespace mibeno.Tests
             }
         }
 
-        /// <summary>Lets the scan run again after an earlier test's main window ended it.</summary>
+        /// <summary>
+        /// Lets the scan run again after an earlier test's main window ended it, from the newest
+        /// photo as in a fresh process.
+        /// </summary>
         public static void Revive()
         {
-            typeof(Options).Assembly.GetType("mibeno.PictureList")
-                .GetField("alive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+            Type pictureList = typeof(Options).Assembly.GetType("mibeno.PictureList");
+            pictureList.GetField("alive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+            pictureList.GetField("photoIndex", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         }
     }
 }

@@ -47,6 +47,7 @@ namespace mibeno.Tests
             Assert.False(Options.getBlockedFolders()[0].blocked);
             Assert.True(Options.getBlockedFolders()[1].blocked);
             Assert.Equal(10, Options.getTransitionTime());
+            File.Delete(Path.Combine(Options.appPath, "blockedfolders.xml"));
         }
     }
 }
