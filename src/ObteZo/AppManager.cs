@@ -1493,6 +1493,9 @@ namespace ObteZo
     {
       string result =   "OK:";
 	  uploadFilename = filename;
+      // Reset before the upload thread starts, as the caller waits on them from now on.
+      uploadFinished = false;
+      uploadProgress = "0";
       FileInfo fileInf = new FileInfo(uploadFilename);
       uploadUniqueFilename = getUniqueImageName();
 	  if (uploadUniqueFilename != "ERROR:")

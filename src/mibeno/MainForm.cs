@@ -723,7 +723,7 @@ namespace mibeno
 				if (checkPaymentsPurchaseType == PurchaseType.GIFTCOPY) {
 					// For a gift, the recipient email is sent only after the server has confirmed
 					// payment.
-					appManager.sendPromotion (giftEmail, Options.getEmailAddress(), Resources.giftSubject, giftPersonalNote);
+					appManager.sendPromotion (giftEmail, Options.getEmailAddress(), String.Format(Resources.giftSubject, Options.getEmailAddress()), giftPersonalNote);
 				}
 				
 				// Clearing "paymentinitiated" stops the timer from polling for this payment again.

@@ -78,6 +78,7 @@ namespace mibeno.Tests
         {
             process.Kill();
             process.WaitForExit();
+            Directory.Delete(Data, true);
         }
     }
 }
