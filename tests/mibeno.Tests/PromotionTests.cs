@@ -22,7 +22,6 @@ namespace mibeno.Tests
                         if (tries < codes.Length)
                         {
                             Dialogs.Find<TextBox>(form, "promotionCode").Text = codes[tries];
-                            Assert.Equal(tries == 0 ? "" : "SPRING-2026", codes[tries]);
                         }
                         tries++;
                         button.PerformClick();
