@@ -1149,13 +1149,15 @@ namespace mibeno
 		{
 		 	Bitmap memImage = new Bitmap(photo.getPath());
 			
-		 	Rectangle r = Photo.scaleImage(memImage, e.PageSettings.PrintableArea.Width, e.PageSettings.PrintableArea.Height, false);
+		 	// Mono leaves the printable area empty (0 x 0), so there the page's bounds stand in for it.
+		 	RectangleF area = e.PageSettings.PrintableArea.IsEmpty ? e.PageBounds : e.PageSettings.PrintableArea;
+		 	Rectangle r = Photo.scaleImage(memImage, area.Width, area.Height, false);
 		 	// Centres the scaled image on the printable area. A 600-wide image in an 800-wide area
 		 	// gets a 100 offset.
-		 	int leftOffset = (int)(e.PageSettings.PrintableArea.Width - r.Width)/2;
-		 	int topOffset = (int)(e.PageSettings.PrintableArea.Height - r.Height)/2;
+		 	int leftOffset = (int)(area.Width - r.Width)/2;
+		 	int topOffset = (int)(area.Height - r.Height)/2;
 		 	
-		 	e.Graphics.DrawImage(memImage, e.PageSettings.PrintableArea.X + leftOffset, e.PageSettings.PrintableArea.Y + topOffset, r.Width, r.Height);
+		 	e.Graphics.DrawImage(memImage, area.X + leftOffset, area.Y + topOffset, r.Width, r.Height);
 		 	
 		 	memImage.Dispose();
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -176,13 +177,24 @@ namespace mibeno.Tests
         }
 
         [Fact]
-        public void PrintReachesThePrintDialog()
+        public void PrintDrawsThePhotoCentredOnThePage()
         {
             using (Screen screen = Utility("Pictures/IMG_0001.jpg"))
-            using (Dialogs dialogs = new Dialogs(form => { form.DialogResult = DialogResult.Cancel; return true; }))
             {
-                screen.Click("print");
-                Assert.Equal(new[] { "Print" }, dialogs.Seen.ToArray());
+                KeptPage page = new KeptPage();
+                using (Dialogs dialogs = new Dialogs(form =>
+                {
+                    // Mono's print dialog is a form that knows the PrintDialog print_click made.
+                    PrintDialog print = (PrintDialog)form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    print.Document.PrintController = page;
+                    return Dialogs.Ok(form);
+                }))
+                {
+                    screen.Click("print");
+                    Assert.Equal(new[] { "Print" }, dialogs.Seen.ToArray());
+                }
+                // The 400x300 photo keeps its size in the middle of the 827x1169 page.
+                Assert.Equal(new Rectangle(213, 434, 400, 300), Ink(page.Image));
             }
         }
 
@@ -257,6 +269,47 @@ namespace mibeno.Tests
         static bool Blue(Bitmap image, int x, int y)
         {
             return image.GetPixel(x, y).B > 100;
+        }
+
+        /// <summary>The bounds of what is not white on the image.</summary>
+        static Rectangle Ink(Bitmap image)
+        {
+            int left = image.Width, top = image.Height, right = -1, bottom = -1;
+            for (int y = 0; y < image.Height; y++)
+            {
+                for (int x = 0; x < image.Width; x++)
+                {
+                    Color c = image.GetPixel(x, y);
+                    if (c.R < 200 || c.G < 200 || c.B < 200)
+                    {
+                        left = Math.Min(left, x); right = Math.Max(right, x);
+                        top = Math.Min(top, y); bottom = Math.Max(bottom, y);
+                    }
+                }
+            }
+            return right < 0 ? Rectangle.Empty : Rectangle.FromLTRB(left, top, right + 1, bottom + 1);
+        }
+
+        /// <summary>
+        /// Keeps the printed page as an A4 image, 827x1169 as Mono gives the page's bounds. Mono's
+        /// print loop needs an installed printer for the paper size, so this controller prints the
+        /// one page itself, with the document's own page settings, and then ends the job.
+        /// </summary>
+        sealed class KeptPage : PrintController
+        {
+            public Bitmap Image;
+
+            public override void OnStartPrint(PrintDocument document, PrintEventArgs e)
+            {
+                Image = new Bitmap(827, 1169);
+                using (Graphics g = Graphics.FromImage(Image))
+                {
+                    g.Clear(Color.White);
+                    PrintPageEventArgs page = new PrintPageEventArgs(g, new Rectangle(100, 100, 627, 969), new Rectangle(0, 0, 827, 1169), document.DefaultPageSettings);
+                    typeof(PrintDocument).GetMethod("OnPrintPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(document, new object[] { page });
+                }
+                e.Cancel = true;
+            }
         }
     }
 }
