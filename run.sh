@@ -5,8 +5,6 @@
 cd "$(dirname "$0")"
 data=${MIBENO_DATA:-$HOME/.mibeno}
 mkdir -p "$data/windows"
-# The photo scan starts in the Pictures and Desktop folders, which Windows always has.
-mkdir -p "$HOME/Pictures" "$HOME/Desktop"
 /usr/bin/python3 stubs/webmailer/webmailer.py --data "$data/webmailer" &
 service=$!
 trap 'kill $service' EXIT

@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
+using System.Security;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 
@@ -868,8 +869,8 @@ namespace ObteZo
             xml = xml + "<recipient>Webmailer promotions</recipient>\r\n";
             xml = xml + "<email_to>" + emailTo + "</email_to>\r\n";
             xml = xml + "<email_from>" + emailFrom + "</email_from>\r\n";
-            xml = xml + "<email_subject>" + emailSubject + "</email_subject>\r\n";
-            xml = xml + "<email_msg>" + emailBody + "</email_msg>\r\n";
+            xml = xml + "<email_subject>" + SecurityElement.Escape(emailSubject) + "</email_subject>\r\n";
+            xml = xml + "<email_msg>" + SecurityElement.Escape(emailBody) + "</email_msg>\r\n";
             xml = xml + "<message />\r\n";
             xml = xml + "<control>Send promotion</control>\r\n";
             break;
@@ -899,8 +900,8 @@ namespace ObteZo
             xml = xml + "<recipient>Webmailer photomailer</recipient>\r\n";
             xml = xml + "<email_to>" + emailTo + "</email_to>\r\n";
             xml = xml + "<email_from>" + emailFrom + "</email_from>\r\n";
-            xml = xml + "<email_subject>" + emailSubject + "</email_subject>\r\n";
-            xml = xml + "<email_msg>" + emailBody + "</email_msg>\r\n";
+            xml = xml + "<email_subject>" + SecurityElement.Escape(emailSubject) + "</email_subject>\r\n";
+            xml = xml + "<email_msg>" + SecurityElement.Escape(emailBody) + "</email_msg>\r\n";
             xml = xml + "<email_image>" + emailImage + "</email_image>\r\n";
             xml = xml + "<message />\r\n";
             xml = xml + "<control>Send image</control>\r\n";
@@ -909,8 +910,8 @@ namespace ObteZo
             xml = xml + "<recipient>Webmailer friends</recipient>\r\n";
             xml = xml + "<email_to>" + emailTo + "</email_to>\r\n";
             xml = xml + "<email_from>" + emailFrom + "</email_from>\r\n";
-            xml = xml + "<email_subject>" + emailSubject + "</email_subject>\r\n";
-            xml = xml + "<email_msg>" + emailBody + "</email_msg>\r\n";
+            xml = xml + "<email_subject>" + SecurityElement.Escape(emailSubject) + "</email_subject>\r\n";
+            xml = xml + "<email_msg>" + SecurityElement.Escape(emailBody) + "</email_msg>\r\n";
             xml = xml + "<message />\r\n";
             xml = xml + "<control>Send friend</control>\r\n";
             break;
@@ -1473,6 +1474,7 @@ namespace ObteZo
       }
 	  catch (WebException webex1)
       {
+        if (webex1.Response != null) webex1.Response.Close();
         result =  "ERROR: sendXML: " + "WebRequest: " + webex1.Message;
       }
       catch (Exception ex1)
@@ -1482,7 +1484,7 @@ namespace ObteZo
 	  finally
 	  {
  		  if (objRequest != null && writer != null)  writer.Close();
-		  if (objResponse != null && reader != null)  objResponse.GetResponseStream().Close();
+		  if (objResponse != null)  objResponse.Close();
       }
 
     return result;
@@ -1498,7 +1500,7 @@ namespace ObteZo
       uploadProgress = "0";
       FileInfo fileInf = new FileInfo(uploadFilename);
       uploadUniqueFilename = getUniqueImageName();
-	  if (uploadUniqueFilename != "ERROR:")
+	  if (!uploadUniqueFilename.StartsWith("ERROR"))
       {
       result = uploadUniqueFilename + "_" + fileInf.Name; 
       }
@@ -1749,6 +1751,7 @@ namespace ObteZo
       catch (Exception ex1)
       {
         uploadFileErrors = ex1.Message;
+        fileStream.Close();
       }
       uploadFinished = true;
    }

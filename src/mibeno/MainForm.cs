@@ -1655,8 +1655,10 @@ namespace mibeno
 	                }
 	            }
 	            catch (Exception e) {
+	                // A step that fails, such as a photo that can no longer be read, is skipped and
+	                // the loop goes on to the next.
 	                Console.WriteLine(e);
-	                break;
+	                continue;
 	            }
 			}
         }

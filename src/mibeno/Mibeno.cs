@@ -68,10 +68,9 @@ namespace mibeno
 
 			if (args.Length>0)
 			{		
-				// Substring(0,2) throws on a one-character argument, and it matches "/c" followed
-				// by anything, such as "/c:1234", so any switch starting with those two characters
-				// opens the settings dialog.
-				if(args[0].ToLower().Trim().Substring(0,2) == "/c")
+				// This matches "/c" followed by anything, such as "/c:1234", so any switch
+				// starting with those two characters opens the settings dialog.
+				if(args[0].ToLower().Trim().StartsWith("/c"))
 				{	
 					Options.loadFromStorage(appManager,_debug);
 					OptionsDialog of = new OptionsDialog();
@@ -510,7 +509,8 @@ namespace mibeno
 
              }
 
-             if (strCardNumber.Substring(0, 2) == "63" || strCardNumber.Substring(0,4) == "6767")
+             // The Switch prefixes 633110 and 6333 are left to the Switch check below.
+             if ((strCardNumber.Substring(0, 2) == "63" && strCardNumber.Substring(0, 6) != "633110" && strCardNumber.Substring(0, 4) != "6333") || strCardNumber.Substring(0,4) == "6767")
              {
                  if (strCardNumber.Length == 16 || strCardNumber.Length == 18 || strCardNumber.Length == 19)
                  {

@@ -83,21 +83,27 @@ namespace mibeno
             Options.setTransitionTime(transitionTime / 1000);
 
             XmlSerializer serializer = new XmlSerializer(typeof(List<BlockableFolder>));
+            System.IO.TextReader reader = null;
             try
             {
-                System.IO.TextReader reader = new System.IO.StreamReader(appPath + "\\blockedfolders.xml");
+                reader = new System.IO.StreamReader(appPath + "\\blockedfolders.xml");
                 if (reader != null)
                 {
                     blockedFolders = (List<BlockableFolder>)serializer.Deserialize(reader);
                     reader.Close();
                 }
             }
-            // No file, or no folder yet (before the first install): the default blocks apply.
-            catch (System.IO.IOException)
+            // No file, no folder yet (before the first install), or a file that can't be read:
+            // the default blocks apply.
+            catch (Exception)
             {
                 blockedFolders.Add(new BlockableFolder(Resources.NetworkedDrives));
                 blockedFolders.Add(new BlockableFolder(Resources.StorageDrives));
                 blockedFolders.Add(new BlockableFolder(Resources.CDDrives));
+            }
+            finally
+            {
+                if (reader != null) reader.Close();
             }
 
         }
@@ -111,9 +117,10 @@ namespace mibeno
             XmlSerializer serializer = new XmlSerializer(typeof(List<BlockableFolder>));
             // Write errors are swallowed. The picture list is still rebuilt so the in-memory
             // blocks apply anyway.
+            System.IO.TextWriter writer = null;
             try
             {
-                System.IO.TextWriter writer = new System.IO.StreamWriter(appPath + "\\blockedfolders.xml");
+                writer = new System.IO.StreamWriter(appPath + "\\blockedfolders.xml");
                 if (writer != null)
                 {
                     serializer.Serialize(writer, blockedFolders);
@@ -122,6 +129,10 @@ namespace mibeno
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (writer != null) writer.Close();
             }
 
             // The settings dialog run on its own (/c) has no slideshow to refresh.

@@ -102,16 +102,17 @@ namespace mibeno
       }
     }
     /// <summary>
-    /// The lister checks cancel and pulses monitor on exit, so Restart waits for it before clearing
-    /// cancel and reinitialising.
+    /// The lister checks cancel and pulses monitor on exit, so Restart waits for it to end before
+    /// clearing cancel and reinitialising; it looks again every 50 ms, as a pulse may come before
+    /// the wait.
     /// </summary>
     public static void Restart()
     {
       cancel = true;
       lock ( monitor )
       {
-        if ( fileListerThread.IsAlive )
-          Monitor.Wait( monitor );
+        while ( fileListerThread.IsAlive )
+          Monitor.Wait( monitor, threadWaitTime );
       }
       startMode = true;
       cancel = false;
@@ -257,9 +258,9 @@ namespace mibeno
             return photo;
           }
 
-          // With the unnamed-only option set, named photos are used only when no unnamed ones
-          // remain.
-          if ( ! Options.displayUnamedImagesOnly || unnamedPictureQueue.Count == 0 )
+          // With the unnamed-only option set, named photos are used only when there are no
+          // unnamed ones, neither new nor shown.
+          if ( ! Options.displayUnamedImagesOnly || ! previousPictureQueue.Exists( p => p.isUnamed() ) )
           {
           photo = getValidImageFromQueue( namedPictureQueue );
           }
@@ -350,9 +351,9 @@ namespace mibeno
       // Explicit stack for depth-first traversal, so deep trees cannot overflow the call stack.
       Stack<string> stack = new Stack<string>(50);
 
-      // Throws when root is missing, e.g. an absent special folder.
+      // A missing root, e.g. an absent special folder, holds no photos.
       if ( ! Directory.Exists( root ) )
-        throw new ArgumentException();
+        return;
       stack.Push( root );
 
       while ( stack.Count > 0 )

@@ -96,8 +96,9 @@ namespace mibeno
             {
                 newRatio = widthRatio;
             }
-            int newWidth = (int)(sourceWidth * newRatio);
-            int newHeight = (int)(sourceHeight * newRatio);
+            // At least one pixel each way, as a very long and narrow picture may round to none.
+            int newWidth = Math.Max(1, (int)(sourceWidth * newRatio));
+            int newHeight = Math.Max(1, (int)(sourceHeight * newRatio));
             
             Bitmap dest = new Bitmap(newWidth, newHeight);
             Graphics graphics = Graphics.FromImage(dest);            
@@ -273,13 +274,14 @@ namespace mibeno
 
         public void rotate(bool antiClockwise)
         {
+            System.Drawing.Bitmap oldImage = null;
             try
             {
                 // Cuts the last four characters, expecting a dot plus three letters: "a.jpg"
                 // becomes "a_bak.jpg".
                 string bakPath = path.Substring(0, path.Length - 4) + "_bak" + getExt();
                     
-                System.Drawing.Bitmap oldImage = new Bitmap(path);
+                oldImage = new Bitmap(path);
                 System.Drawing.Imaging.ImageFormat fmt = oldImage.RawFormat;
 
                 // Mono's GDI+ (libgdiplus) ignores the JPEG Transformation parameter and saves the
@@ -315,7 +317,7 @@ namespace mibeno
                 }
 
                 // The original is replaced only if the rotated copy exists. If the delete fails,
-                // the move throws and the copy stays beside the original.
+                // the copy is removed and the original stays as it was.
                 if (File.Exists(bakPath))
                 {
                     try
@@ -325,13 +327,16 @@ namespace mibeno
                     catch(Exception e)
                     {
                         Console.Write(e);
+                        File.Delete(bakPath);
+                        return;
                     }
                     File.Move(bakPath, path);
                 }
             }
             catch (Exception)
             {
-
+                // A failed save leaves the source file unlocked.
+                if (oldImage != null) oldImage.Dispose();
             }
         }
 

@@ -24,6 +24,7 @@ import threading
 import urllib.parse
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from xml.sax.saxutils import escape
+from xml.etree import ElementTree
 
 from pyftpdlib.authorizers import DummyAuthorizer
 from pyftpdlib.handlers import FTPHandler
@@ -54,13 +55,9 @@ def load_table(path):
 
 
 def field(packet, tag):
-    """The text of <tag>...</tag>, or "" for <tag /> or a missing tag.
-
-    The program does not escape what it puts in a packet, so it is read with a regex, never
-    with an XML parser, and the text is taken literally.
-    """
-    m = re.search(r"<%s>(.*?)</%s>" % (tag, tag), packet, re.S)
-    return m.group(1).strip() if m else ""
+    """The text of <tag>...</tag>, or "" for <tag /> or a missing tag, read with an XML parser."""
+    node = ElementTree.fromstring(packet.encode("utf-8")).find(".//" + tag)
+    return (node.text or "").strip() if node is not None else ""
 
 
 def answer(message, tags=()):
@@ -317,7 +314,10 @@ class Webmailer:
     }
 
     def handle_packet(self, packet):
-        kind = field(packet, "type")
+        try:
+            kind = field(packet, "type")
+        except ElementTree.ParseError as e:
+            return answer("ERROR: the packet is not well-formed XML: %s" % e)
         handler = self.HANDLERS.get(kind)
         reply = handler(self, packet) if handler else answer("ERROR: unknown type %s" % kind)
         logging.info("%s -> %s", kind, re.search(r"<message>(.*?)</message>", reply).group(1))

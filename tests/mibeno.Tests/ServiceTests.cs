@@ -105,6 +105,7 @@ namespace mibeno.Tests
                 Assert.Empty(service.Mails("photo"));
 
                 addresses.InnerText = "friend@example.com, family@example.com";
+                screen.Element("personalnote").InnerText += " Fish & chips <3";
                 bool progress = false;
                 using (Timer watch = new Timer())
                 {
@@ -125,7 +126,7 @@ namespace mibeno.Tests
                 Assert.StartsWith("To: friend@example.com\nFrom: " + Me + "\nSubject: " + Me + " " + Resources.emailPicSubject, mails[0]);
                 Assert.StartsWith("To: family@example.com", mails[1]);
                 Assert.All(mails, mail => Assert.Contains("Image: " + upload, mail));
-                Assert.All(mails, mail => Assert.Contains(Resources.emailPersonalNote, mail));
+                Assert.All(mails, mail => Assert.Contains(Resources.emailPersonalNote + " Fish & chips <3", mail));
                 Assert.Equal("", addresses.InnerText);
                 Assert.Equal("UTILITY", screen.Mode);
             }

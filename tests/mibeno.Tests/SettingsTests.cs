@@ -47,6 +47,12 @@ namespace mibeno.Tests
             Assert.False(Options.getBlockedFolders()[0].blocked);
             Assert.True(Options.getBlockedFolders()[1].blocked);
             Assert.Equal(10, Options.getTransitionTime());
+
+            // A blocked-folders file that can't be read gives the default blocks.
+            File.WriteAllText(Path.Combine(Options.appPath, "blockedfolders.xml"), "<ArrayOfBlockableFolder><broken");
+            Options.loadFromStorage(Mibeno.appManager, true);
+            Assert.Equal(3, Options.getBlockedFolders().Count);
+            Assert.True(Options.getBlockedFolders()[0].blocked);
             File.Delete(Path.Combine(Options.appPath, "blockedfolders.xml"));
         }
     }

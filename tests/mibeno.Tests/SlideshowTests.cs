@@ -39,6 +39,24 @@ namespace mibeno.Tests
         }
 
         [Fact]
+        public void SlideshowGoesOnPastAPhotoRemovedFromDisk()
+        {
+            using (Screen screen = Utility("Pictures/IMG_0001.jpg", "Pictures/IMG_0002.jpg"))
+            {
+                screen.Click("next");
+                string removed = screen.PhotoPath;
+                screen.Click("prev");
+                File.Delete(removed);
+                int fadeIns = screen.Scripts("fadeIn").Length;
+                // Back in the slideshow, the next step is the removed photo, then the one left.
+                Options.inActivityTime = 300;
+                Assert.True(Screen.WaitFor(() => screen.Scripts("fadeIn").Length > fadeIns, 10000));
+                Assert.Equal("SLIDESHOW", screen.Mode);
+                Assert.True(File.Exists(screen.PhotoPath));
+            }
+        }
+
+        [Fact]
         public void AClickOrAKeyShowsTheUtilityScreenAndIdleTimeReturnsToTheSlideshow()
         {
             using (Screen screen = new Screen(Offline, "Pictures/IMG_0001.jpg"))
