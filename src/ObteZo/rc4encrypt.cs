@@ -138,10 +138,8 @@ namespace ObteZo
 					"Must be between 1 and 255."
 					);
 
-			byte[] bytes1;
-			byte[] bytes2 = new byte[1] {(byte)p_intByte};
-			bytes1 = bytes2;
-			return System.Text.Encoding.GetEncoding(1252).GetString(bytes1);
+			byte[] bytes = new byte[1] {(byte)p_intByte};
+			return System.Text.Encoding.GetEncoding(1252).GetString(bytes);
 		}
 		#endregion
 	}

@@ -1220,7 +1220,7 @@ namespace mibeno
 
 			if (textBox.InnerText == null || textBox.InnerText.Length == 0) return;
 
-			Object[] listofrecipients;
+			string[] listofrecipients;
 			
 			// Recipients may be separated by commas, semicolons or spaces. Consecutive separators
 			// produce empty entries, which are skipped in both loops.
@@ -1228,7 +1228,7 @@ namespace mibeno
 			listofrecipients = textBox.InnerText.Split(delimiterChars);
 
 			for (int i = 0 ; i < listofrecipients.Length ; i++) {
-				if (((string)listofrecipients[i]).Length > 0 && !helper.isEmail((string)listofrecipients[i])) {
+				if (listofrecipients[i].Length > 0 && !helper.isEmail(listofrecipients[i])) {
 					MessageBox.Show ("The address '" + listofrecipients[i] + "' is not a valid email address", "Mibeno", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return;
 				}
@@ -1593,10 +1593,10 @@ namespace mibeno
         	//so the usual KeyDown event doesn't recieve the event, but this function does
         	if ((Control.IsKeyLocked(Keys.CapsLock) == true && (e.Shift))
         	 || (Control.IsKeyLocked(Keys.CapsLock) == false && (e.Shift == false))) {
-				keyPressed(char.ToLower((char)(int)e.KeyValue));
+				keyPressed(char.ToLower((char)e.KeyValue));
 			}
 			else {
-				keyPressed((int)e.KeyValue);
+				keyPressed(e.KeyValue);
 			}
         }
         
@@ -1675,10 +1675,10 @@ namespace mibeno
          	// itself rather than the browser.
          	if ((Control.IsKeyLocked(Keys.CapsLock) == true && (e.Shift))
         	 || (Control.IsKeyLocked(Keys.CapsLock) == false && (e.Shift == false))) {
-				keyPressed(char.ToLower((char)(int)e.KeyValue));
+				keyPressed(char.ToLower((char)e.KeyValue));
 			}
 			else {
-				keyPressed((int)e.KeyValue);
+				keyPressed(e.KeyValue);
 			}
         }
 
