@@ -262,7 +262,7 @@ namespace mibeno
 
             // Must be set before GetSaveFileName, because the hook reads it on WM_INITDIALOG.
             m_ActiveScreen = Screen.FromControl(parentForm);
-            ofn.Flags = 524288 | OFN_NOTESTFILECREATE | OFN_PATHMUSTEXIST | OFN_OVERWRITEPROMPT | OFN_HIDEREADONLY | OFN_ENABLEHOOK ;
+            ofn.Flags = OFN_EXPLORER | OFN_NOTESTFILECREATE | OFN_PATHMUSTEXIST | OFN_OVERWRITEPROMPT | OFN_HIDEREADONLY | OFN_ENABLEHOOK ;
 
             // HookProc is an instance method, so the hook reads this object's screen, name and
             // flag.
